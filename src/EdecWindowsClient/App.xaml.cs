@@ -1,0 +1,6 @@
+namespace EdecBeispielClient
+{
+    public partial class App
+    {
+    }
+}
