@@ -51,7 +51,7 @@ namespace EdecBeispielClient
             if (certificate != null)
                 request.ClientCertificates = new X509Certificate2Collection(certificate);
             else if (sslClientCertHeader != null)
-                request.Headers = new WebHeaderCollection { { SSL_CLIENT_CERT_S_DN_CN, sslClientCertHeader } };
+                request.Headers.Add(SSL_CLIENT_CERT_S_DN_CN, sslClientCertHeader);
 
             return request;
         }

@@ -47,10 +47,22 @@ namespace EdecBeispielClient.Tests
             Assert.Equal(Fault, received.Response);
         }
 
+        [Fact]
+        public void SendWithoutCertificatePassesTheSpediteurInTheSslClientCertHeader()
+        {
+            var received = Exchange(200, Answer, (endpoint, path) =>
+                new SoapRequest { Endpoint = endpoint, EnvelopePath = path, Spediteur = "ACME" });
+
+            Assert.Equal("ACME", received.SslClientCertHeader);
+            Assert.Equal(XmlContentType, received.ContentType);
+            Assert.Equal(Answer, received.Response);
+        }
+
         private class Received
         {
             public string Method { get; set; }
             public string ContentType { get; set; }
+            public string SslClientCertHeader { get; set; }
             public byte[] Body { get; set; }
             public string Response { get; set; }
         }
@@ -81,7 +93,8 @@ namespace EdecBeispielClient.Tests
             var received = new Received
             {
                 Method = context.Request.HttpMethod,
-                ContentType = context.Request.ContentType
+                ContentType = context.Request.ContentType,
+                SslClientCertHeader = context.Request.Headers["SSL_CLIENT_CERT_S_DN_CN"]
             };
 
             using (var body = new MemoryStream())
