@@ -51,7 +51,7 @@ namespace EdecBeispielClient
 
         private void SendRequest(object sender, RoutedEventArgs e)
         {
-            var uri = endpointComboBox.Text;
+            var uri = endpointBox.Text;
             var soapEnvPath = soapEnvBox.Text;
             var certPath = certBox.Text;
 
@@ -105,7 +105,7 @@ namespace EdecBeispielClient
         private void InitializeWpfComponents()
         {
             soapEnvBox.Text = Settings.Default.fileToSend;
-            endpointComboBox.Text = Settings.Default.edecEndpoint;
+            endpointBox.Text = Settings.Default.edecEndpoint;
             certBox.Text = File.Exists(Settings.Default.certificateLocation)
                            ? Settings.Default.certificateLocation
                            : "";
@@ -114,7 +114,7 @@ namespace EdecBeispielClient
         private void SaveSettings()
         {
             Settings.Default.fileToSend = soapEnvBox.Text;
-            Settings.Default.edecEndpoint = endpointComboBox.Text;
+            Settings.Default.edecEndpoint = endpointBox.Text;
             Settings.Default.certificateLocation = certBox.Text;
             Settings.Default.Save();
         }
